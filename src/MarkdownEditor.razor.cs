@@ -202,7 +202,7 @@ namespace SELVILOR.MuiBlazor.Markdown
 				return false;
 			}
 
-			var next = new HashSet<string>(formats.Where((f) => { return(f != null); }));
+			var next = new HashSet<string>(formats.Where(f => f != null));
 			if (next.SetEquals(_activeFormats))
 			{
 				return false;
