@@ -35,15 +35,17 @@ public sealed class ExampleApp : IAsyncLifetime
 
 public class BrowserTests(ExampleApp app) : IClassFixture<ExampleApp>
 {
-	[Fact]
-	public async Task TypingChangesBoundMarkdown()
+	[Theory]
+	[InlineData("strong", "!", "#markdown-value", "Hello **world!**")]
+	[InlineData("em", " more", "#html-value", "<p>Hello <em>HTML more</em></p>")]
+	public async Task TypingChangesBoundValue(string tag, string typed, string output, string expected)
 	{
 		var page = await app.OpenAsync();
-		await page.Locator(".wf-mui-markdown-composer strong").ClickAsync();
+		await page.Locator($".wf-mui-markdown-composer {tag}").ClickAsync();
 		await page.Keyboard.PressAsync("End");
-		await page.Keyboard.TypeAsync("!");
+		await page.Keyboard.TypeAsync(typed);
 
-		await Expect(page.Locator("#markdown-value")).ToHaveTextAsync("Hello **world!**");
+		await Expect(page.Locator(output)).ToHaveTextAsync(expected);
 	}
 
 	[Fact]
@@ -99,16 +101,5 @@ public class BrowserTests(ExampleApp app) : IClassFixture<ExampleApp>
 		await toggle.ClickAsync();
 
 		await Expect(page.Locator(".wf-mui-markdown-composer h1")).ToHaveTextAsync("Title");
-	}
-
-	[Fact]
-	public async Task HtmlEditorBindsHtml()
-	{
-		var page = await app.OpenAsync();
-		await page.Locator(".wf-mui-markdown-composer em").ClickAsync();
-		await page.Keyboard.PressAsync("End");
-		await page.Keyboard.TypeAsync(" more");
-
-		await Expect(page.Locator("#html-value")).ToHaveTextAsync("<p>Hello <em>HTML more</em></p>");
 	}
 }
